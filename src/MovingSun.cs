@@ -1,0 +1,20 @@
+using UnityEngine;
+
+public class MovingSun : MonoBehaviour
+{
+    [SerializeField]
+    private float speed = 1f;//speed in degree per sec
+    private Vector3 angulo;//euler rotation
+    void Start()
+    {
+        angulo = transform.rotation.eulerAngles;//initialize euler rotation
+    }
+
+    void Update()
+    {
+        angulo.y += speed * Time.deltaTime;//modify y rotation
+        // Only the applied angle is rounded; angulo keeps fractions, so slow speeds still
+        // accumulate.
+        transform.rotation = Quaternion.Euler(angulo.x, Mathf.Round(angulo.y), angulo.z);//converts again to quaternion each frame
+    }
+}
