@@ -594,6 +594,6 @@ public class Game : MonoBehaviour
         audioSource.PlayOneShot(clip, volumen);
     }
 
-    public void Lost() { lost = true; }
-    public void ResumeLost() { lost = false; }
+    public void Lost() { lost = true; lostMessage.gameObject.SetActive(true); }
+    public void ResumeLost() { lost = false; lostMessage.gameObject.SetActive(false); }
 }

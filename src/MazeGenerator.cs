@@ -166,7 +166,7 @@ public class MazeGenerator : MonoBehaviour{
                 // try.
                 while (true) {
                     resSel = game.SelectProblem(idifI, out altura, out dificultad);
-                    if (resSel == resultSelect.bien)
+                    if (resSel == resultSelect.pudo)
                         break;
 
                     if (resSel == resultSelect.malRango) {

@@ -14,3 +14,18 @@ public class Puzzles {
 public class Packs {
     public Puzzles[] packs;
 }
+
+[Serializable]
+public class puzzle {
+    public string[] tab;
+    public int dif, comp;
+    public string sol, interno;
+    public Vector3[] bon;
+    public int rio;
+}
+
+[Serializable]
+public class dirPeso {
+    public Vector3 dir;
+    public int peso;
+}
