@@ -125,8 +125,11 @@ public static class Programa
         if (game.solutionText.gameObject.activeSelf) s.AppendLine("solution: " + game.solutionText.text);
         Pieza uno = UnityEngine.Object.FindObjectsOfType<Pieza>().Where(p => !p.final && p.name == "1").OrderBy(p => (p.transform.position - yo).sqrMagnitude).FirstOrDefault();
         if (uno) foreach (var p in uno.piezas)
+        {
+            int flechas = p.Value.GetComponentsInChildren<MeshRenderer>().Count(r => r.name == "hint");
             s.AppendLine("piece " + p.Key + " " + p.Value.tipo + (p.Value.electrificada ? " electrified" : "") + ": "
-                + string.Join(" ", p.Value.transform.Cast<Transform>().Select(t => Utils.Discreto(t.position))));
+                + string.Join(" ", p.Value.transform.Cast<Transform>().Select(t => Utils.Discreto(t.position))) + (flechas > 0 ? ", hint arrows " + flechas : ""));
+        }
         return s.ToString();
     }
 
