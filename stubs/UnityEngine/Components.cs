@@ -89,7 +89,6 @@ namespace UnityEngine
     {
         readonly Dictionary<string, bool> valores = new Dictionary<string, bool>();
         public void SetBool(string name, bool value) => valores[name] = value;
-        public bool GetBool(string name) => valores.TryGetValue(name, out bool v) && v;
     }
 
     public class TextAsset : Object
