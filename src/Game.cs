@@ -219,7 +219,7 @@ public class Game : MonoBehaviour
             // Fisher-Yates step: swaps a random not-yet-used puzzle into slot cual, so picks never
             // repeat until the pack runs out. With 5 puzzles and cual 2, r is 2..4 exclusive of 5,
             // never an earlier slot.
-            int r = randomSource.Next(cual + 1, Setup.packs.packs[difIndex].puzzles.Length);
+            int r = randomSource.Next(cual, Setup.packs.packs[difIndex].puzzles.Length);
             puzzle temp = Setup.packs.packs[difIndex].puzzles[cual];
             Setup.packs.packs[difIndex].puzzles[cual] = Setup.packs.packs[difIndex].puzzles[r];
             Setup.packs.packs[difIndex].puzzles[r] = temp;
@@ -571,7 +571,7 @@ public class Game : MonoBehaviour
         if (maximo == 0) maximo = 1;
         foreach (Vector3 v in bonuses)
         {
-            if ((int)v.z >= maximo && Mathf.Abs((int)v.y) >= Mathf.Abs(centro))
+            if (v.x < rio - 1 && (int)v.z >= maximo && Mathf.Abs((int)v.y) >= Mathf.Abs(centro))
             {
                 res = v;
                 centro = (int)v.y;

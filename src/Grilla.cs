@@ -32,9 +32,9 @@ public class Grilla : MonoBehaviour
                 rot.y += Random.Range(0, 4) * 90;
                 GameObject iso = gr.GenerateRock("isla", visualVertices, Vector3.zero, rot, blockSize);
                 iso.transform.SetParent(this.transform);
-                // Each rock is pulled toward the centre by offset so neighbours overlap; Sign(0)
-                // is 1, so the centre row also shifts.
-                iso.transform.localPosition = new Vector3(i * blockSize.x - Mathf.Sign(i) * offset, 0, j * blockSize.z - Mathf.Sign(j) * offset);
+                // Each rock is pulled toward the centre by offset so neighbours overlap; the centre
+                // row and column stay put.
+                iso.transform.localPosition = new Vector3(i * blockSize.x - System.Math.Sign(i) * offset, 0, j * blockSize.z - System.Math.Sign(j) * offset);
                 iso.layer = LayerMask.NameToLayer("Islas");
             }
         }
@@ -53,7 +53,7 @@ public class Grilla : MonoBehaviour
         for (int i = transform.childCount - 1; i >= 0; i--)
         {
             combine[i].mesh = transform.GetChild(i).GetComponent<MeshFilter>().sharedMesh;
-            combine[i].transform = transform.GetChild(i).localToWorldMatrix;
+            combine[i].transform = transform.worldToLocalMatrix * transform.GetChild(i).localToWorldMatrix;
             DestroyImmediate(transform.GetChild(i).gameObject);
         }
 

@@ -13,8 +13,6 @@ public class MovingSun : MonoBehaviour
     void Update()
     {
         angulo.y += speed * Time.deltaTime;//modify y rotation
-        // Only the applied angle is rounded; angulo keeps fractions, so slow speeds still
-        // accumulate.
-        transform.rotation = Quaternion.Euler(angulo.x, Mathf.Round(angulo.y), angulo.z);//converts again to quaternion each frame
+        transform.rotation = Quaternion.Euler(angulo.x, angulo.y, angulo.z);//converts again to quaternion each frame
     }
 }

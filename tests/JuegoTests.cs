@@ -38,6 +38,11 @@ public class JuegoTests
         string[] etiquetas = Setup.packs.packs.SelectMany(p => p.puzzles).Select(z => z.dif + ":" + z.comp).ToArray();
         Assert.All(pilares, p => Assert.Contains(p.info.text, etiquetas));
         Assert.Equal(72, islas[0].GetComponentInChildren<MeshFilter>().sharedMesh.vertices.Length);
+        Assert.All(islas, i => Assert.All(i.GetComponentInChildren<MeshFilter>().sharedMesh.vertices, v => Assert.True(Mathf.Abs(v.x) < 7 && Mathf.Abs(v.z) < 7))); // en el espacio de la isla
+        Transform sol = GameObject.Find("sol").transform;
+        float giro = sol.rotation.eulerAngles.y;
+        Haz("wait 6");
+        Assert.Equal(giro + 0.1f, sol.rotation.eulerAngles.y, 0.001f); // un grado por segundo, sin saltos
         Assert.Equal(islas.Length, (int)Guardado["totalIslands"].f);
         Assert.True(Guardado["visited"].HasField("(0.0, 0.0, 0.0)"));
 

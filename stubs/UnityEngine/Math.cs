@@ -115,6 +115,8 @@ namespace UnityEngine
     {
         internal Vector3 o, x, y, z;
         public Vector3 MultiplyPoint3x4(Vector3 v) => o + x * v.x + y * v.y + z * v.z;
+        public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b) => new Matrix4x4
+        { o = a.MultiplyPoint3x4(b.o), x = a.MultiplyPoint3x4(b.x) - a.o, y = a.MultiplyPoint3x4(b.y) - a.o, z = a.MultiplyPoint3x4(b.z) - a.o };
     }
 
     public struct Color

@@ -152,6 +152,15 @@ namespace UnityEngine
             }
         }
 
+        public Matrix4x4 worldToLocalMatrix
+        {
+            get
+            {
+                Vector3 o = InverseTransformPoint(Vector3.zero);
+                return new Matrix4x4 { o = o, x = InverseTransformPoint(Vector3.right) - o, y = InverseTransformPoint(Vector3.up) - o, z = InverseTransformPoint(Vector3.forward) - o };
+            }
+        }
+
         public void SetParent(Transform p, bool worldPositionStays = true)
         {
             Vector3 pos = position;
