@@ -115,8 +115,14 @@ namespace UnityEngine
     {
         internal Vector3 o, x, y, z;
         public Vector3 MultiplyPoint3x4(Vector3 v) => o + x * v.x + y * v.y + z * v.z;
-        public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b) => new Matrix4x4
-        { o = a.MultiplyPoint3x4(b.o), x = a.MultiplyPoint3x4(b.x) - a.o, y = a.MultiplyPoint3x4(b.y) - a.o, z = a.MultiplyPoint3x4(b.z) - a.o };
+        public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b) => De(v => a.MultiplyPoint3x4(b.MultiplyPoint3x4(v)));
+
+        // The matrix of an affine map, from the images of the origin and of the three axes.
+        internal static Matrix4x4 De(Func<Vector3, Vector3> f)
+        {
+            Vector3 o = f(Vector3.zero);
+            return new Matrix4x4 { o = o, x = f(Vector3.right) - o, y = f(Vector3.up) - o, z = f(Vector3.forward) - o };
+        }
     }
 
     public struct Color

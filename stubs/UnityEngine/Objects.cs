@@ -143,23 +143,8 @@ namespace UnityEngine
             return new Vector3(v.x / localScale.x, v.y / localScale.y, v.z / localScale.z);
         }
 
-        public Matrix4x4 localToWorldMatrix
-        {
-            get
-            {
-                Vector3 o = TransformPoint(Vector3.zero);
-                return new Matrix4x4 { o = o, x = TransformPoint(Vector3.right) - o, y = TransformPoint(Vector3.up) - o, z = TransformPoint(Vector3.forward) - o };
-            }
-        }
-
-        public Matrix4x4 worldToLocalMatrix
-        {
-            get
-            {
-                Vector3 o = InverseTransformPoint(Vector3.zero);
-                return new Matrix4x4 { o = o, x = InverseTransformPoint(Vector3.right) - o, y = InverseTransformPoint(Vector3.up) - o, z = InverseTransformPoint(Vector3.forward) - o };
-            }
-        }
+        public Matrix4x4 localToWorldMatrix => Matrix4x4.De(TransformPoint);
+        public Matrix4x4 worldToLocalMatrix => Matrix4x4.De(InverseTransformPoint);
 
         public void SetParent(Transform p, bool worldPositionStays = true)
         {
