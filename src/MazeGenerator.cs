@@ -123,10 +123,10 @@ public class MazeGenerator : MonoBehaviour{
             bool puedoCrear = false;
             Vector3 pos = Vector3.zero;
             Isla padre = null;
-            int dificultad = -1;
-            int altura=-1;
+            int rio = -1;
+            int cual=-1;
             int choice = 0;
-            int idifI = -1;
+            int difIndex = -1;
             Vector3 dir = Vector3.zero;
 
             float lado = baseLado;
@@ -140,17 +140,17 @@ public class MazeGenerator : MonoBehaviour{
                 break;
                 choice=Game.randomSource.Next(0,madres.Count);
                 padre = madres[choice];
-                idifI = padre.difIndex;
+                difIndex = padre.difIndex;
 
                 // The first three steps go right, forward, right. Then directions are uniform
                 // until index 5 and weighted after that.
-                if (idifI < 1)
+                if (difIndex < 1)
                     dir = Vector3.right;
-                else if (idifI < 2)
+                else if (difIndex < 2)
                     dir = Vector3.forward;
-                else if (idifI < 3)
+                else if (difIndex < 3)
                     dir = Vector3.right;
-                else if (idifI < 5)
+                else if (difIndex < 5)
                     dir = dirs[Game.randomSource.Next(0, dirs.Length)].dir;
                 else
                     dir = ChooseDir();
@@ -165,7 +165,7 @@ public class MazeGenerator : MonoBehaviour{
                 // Raises the difficulty index until a problem is selected. malRango abandons this
                 // try.
                 while (true) {
-                    resSel = game.SelectProblem(idifI, out altura, out dificultad);
+                    resSel = game.SelectProblem(difIndex, out cual, out rio);
                     if (resSel == resultSelect.pudo)
                         break;
 
@@ -173,14 +173,14 @@ public class MazeGenerator : MonoBehaviour{
                         noHayPrim = true;
                         break;
                     }
-                    idifI++;
+                    difIndex++;
 
                 }
                 if (noHayPrim)
                     continue;
-                // The gap between island edges equals dificultad, e.g. two sides of 9.5 with
-                // dificultad 3 give centres 12.5 apart before snapping.
-                pos = padre.transform.position + (dir * ((padre.lado + lado)/2 + dificultad));
+                // The gap between island edges equals rio, e.g. two sides of 9.5 with
+                // rio 3 give centres 12.5 apart before snapping.
+                pos = padre.transform.position + (dir * ((padre.lado + lado)/2 + rio));
                 pos = Utils.Discreto(pos);
                 if (!Choca(pos, lado) && (!UsaEspacioValido || EnEspacioValido(pos))) {
                     puedoCrear = true;
@@ -200,9 +200,9 @@ public class MazeGenerator : MonoBehaviour{
                 int dificultadReal=0;
                 Pieza prim;
                 
-                prim = game.MakeProblem(puente.transform, idifI, altura, out dificultadReal);
+                prim = game.MakeProblem(puente.transform, difIndex, cual, out dificultadReal);
                 Isla nueva = NuevaIsla(pos,lado);
-                nueva.Dificultad = idifI;
+                nueva.Dificultad = difIndex;
                 nueva.Vecinas = 1;
                 nueva.difIndex = padre.difIndex + 1;
                 nueva.name = "isla " + islasCreadas + " dif " + dificultadReal;
