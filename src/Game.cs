@@ -244,8 +244,8 @@ public class Game : MonoBehaviour
         puzzlesUsed[difIndex]++;
 
         //guarda dónde estaba el dock y lo pone en el origen para armar el puzzle
-        Vector3 posDock = dock.transform.position;
-        Quaternion rotDock = dock.transform.rotation;
+        Vector3 posDock = dock.position;
+        Quaternion rotDock = dock.rotation;
         dock.position = Vector3.zero;
         dock.rotation = Quaternion.identity;
 
@@ -327,8 +327,7 @@ public class Game : MonoBehaviour
                 //crea la pieza
                 if (!piezas.ContainsKey(idPieza))
                 {
-                    piezas[idPieza] =
-                        Instantiate<Pieza>(idPieza == 1 ? inicioPrefab : piezaPrefab).GetComponent<Pieza>();
+                    piezas[idPieza] = Instantiate(idPieza == 1 ? inicioPrefab : piezaPrefab);
                     piezas[idPieza].name = idPieza.ToString();
                     piezas[idPieza].transform.SetParent(dock);
                     piezas[idPieza].transform.localPosition = posPieza;
@@ -498,8 +497,7 @@ public class Game : MonoBehaviour
             JSONObject state = Setup.saveState["puzzleStates"][posPiezaMadre];
             foreach (KeyValuePair<int, Pieza> p in piezas)
             {
-                int indice = p.Key;
-                string indiceS = indice.ToString();
+                string indiceS = p.Key.ToString();
                 Vector3 pos = new Vector3(state[indiceS][0].f, state[indiceS][1].f, state[indiceS][2].f);
                 Vector3 rot = new Vector3(state[indiceS][3].f, state[indiceS][4].f, state[indiceS][5].f);
                 p.Value.transform.position = pos;

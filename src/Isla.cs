@@ -47,7 +47,7 @@ public class Isla : MonoBehaviour
                 materiales.Add(new Material(baseMat));
                 // numTonos 5 gives t values 0, 0.25, 0.5, 0.75, 1 from easy to hard colour;
                 // numTonos 1 would divide by zero.
-                float t = (float)i / (float)(numTonos - 1);
+                float t = (float)i / (numTonos - 1);
                 materiales[i].color = Color.Lerp(colorFacil, colorDificil, t);
             }
         }

@@ -240,7 +240,7 @@ public class Jugador : MonoBehaviour {
             pieza.Value.Reset();
             // The player is placed one unit above piece 1.
             if (pieza.Key == 1)
-                transform.position = pieza.Value.transform.position + Vector3.up * 1;
+                transform.position = pieza.Value.transform.position + Vector3.up;
         }
         // Second pass runs after every piece is reset, so bodies settle against the final
         // positions of all pieces.
@@ -359,7 +359,7 @@ public class Jugador : MonoBehaviour {
         if (hayChoza.Length>0){
             return;
         }
-        Collider[] hayPiezaAdelante = Physics.OverlapSphere(posAux + dirMovida * 1, 0.1f, maskUsada);
+        Collider[] hayPiezaAdelante = Physics.OverlapSphere(posAux + dirMovida, 0.1f, maskUsada);
         Collider[] hayPiezaAqui = Physics.OverlapSphere(posAux, 0.1f, maskUsada);
         if (hayPiezaAdelante.Length == 0 && hayPiezaAqui.Length == 0)
             return;

@@ -55,7 +55,7 @@ public class MazeGenerator : MonoBehaviour{
 
         Generar(cuantas);
 		jugador = FindObjectOfType<Jugador>();
-        jugador.transform.position = transform.position + new Vector3(0, 1, 0);
+        jugador.transform.position = transform.position + Vector3.up;
         jugador.transform.localRotation = Quaternion.identity;
     }
 
@@ -72,8 +72,8 @@ public class MazeGenerator : MonoBehaviour{
     }
 
     Isla NuevaIsla (Vector3 pos, float lado) {
-        Isla isla = Instantiate(IslaPrefab, Vector3.zero, Quaternion.identity) as Isla;
-        GameObject visualIsla = Instantiate(IslaVisualPrefab[Random.Range(0, IslaVisualPrefab.Length)]) as GameObject;
+        Isla isla = Instantiate(IslaPrefab, Vector3.zero, Quaternion.identity);
+        GameObject visualIsla = Instantiate(IslaVisualPrefab[Random.Range(0, IslaVisualPrefab.Length)]);
         visualIsla.transform.SetParent(isla.transform);
         visualIsla.transform.localPosition = Vector3.zero;
         visualIsla.transform.localRotation = Quaternion.Euler(Vector3.up * 90 * Random.Range(0,4));
@@ -190,17 +190,15 @@ public class MazeGenerator : MonoBehaviour{
             if (puedoCrear) {
                 padre.DeleteChoza();
 
-                GameObject puente = Instantiate(PuentePrefab) as GameObject;
+                GameObject puente = Instantiate(PuentePrefab);
                 puente.transform.position = pPos;
                 puente.transform.LookAt(padre.transform.position, Vector3.up);
                 // LookAt aims the bridge at the parent, and the extra 90° turns it along the
                 // crossing.
                 puente.transform.Rotate(0, 90, 0);
                 puente.transform.SetParent(padre.transform);
-                int dificultadReal=0;
-                Pieza prim;
-                
-                prim = game.MakeProblem(puente.transform, difIndex, cual, out dificultadReal);
+                int dificultadReal;
+                Pieza prim = game.MakeProblem(puente.transform, difIndex, cual, out dificultadReal);
                 Isla nueva = NuevaIsla(pos,lado);
                 nueva.Dificultad = difIndex;
                 nueva.Vecinas = 1;
@@ -217,7 +215,7 @@ public class MazeGenerator : MonoBehaviour{
                 if (madres.Count > branchingFactor){
                     madres.RemoveAt(0);
                 }
-                GameObject choza = Instantiate(ChozaPrefab) as GameObject;
+                GameObject choza = Instantiate(ChozaPrefab);
                 choza.transform.position = nueva.transform.position + Vector3.up * 0.5f;
                 choza.transform.rotation = Quaternion.identity;
                 choza.GetComponentInChildren<Renderer>().material.color = Color.HSVToRGB((float)Game.randomSource.NextDouble(), 0.25f, 0.75f);
